@@ -6,6 +6,7 @@ using System.Web.Mvc;
 using ClothMarketApplication.Models;
 using System.IO;
 using System.Data;
+using System.Data.Entity;
 
 namespace ClothMarketApplication.Controllers
 {
@@ -43,7 +44,7 @@ namespace ClothMarketApplication.Controllers
             Session["ItmPrice"] = obj.price;
             var f = Request.Files[0];
             string fileName = Path.GetFileName(f.FileName);
-            f.SaveAs(Server.MapPath("~\\Files\\" + fileName));
+            f.SaveAs(Server.MapPath("~/Files/" + fileName));
             string path = fileName.ToString();
             obj.picturePath = path;
             db.ItemTables.Add(obj);
@@ -112,7 +113,7 @@ namespace ClothMarketApplication.Controllers
                 {
                     var f = Request.Files[0];
                     string file = Path.GetFileName(f.FileName);
-                    f.SaveAs(Server.MapPath("~\\Files\\" + file));
+                    f.SaveAs(Server.MapPath("~/Files/" + file));
                     string path = file.ToString();
                     u.picturePath = path;
                     obj.picturePath = u.picturePath;
@@ -295,7 +296,7 @@ namespace ClothMarketApplication.Controllers
             {
                 var f = Request.Files[0];
                 string file = Path.GetFileName(f.FileName);
-                f.SaveAs(Server.MapPath("~\\Files\\" + file));
+                f.SaveAs(Server.MapPath("~/Files/" + file));
                 string path = file.ToString();
                 u.profilePic = path;
                 obj.profilePic = u.profilePic;
