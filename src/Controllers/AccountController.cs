@@ -91,7 +91,7 @@ namespace ClothMarketApplication.Controllers
             {
                 var f = Request.Files[0];
                 string file = Path.GetFileName(f.FileName);
-                f.SaveAs(Server.MapPath("~\\Files\\" + file));
+                f.SaveAs(Server.MapPath("~/Files/" + file));
                 string path = file.ToString();
                 u.profilePic = path;
                 i.AddUser(u);
