@@ -153,9 +153,11 @@ public class SiteTests : IClassFixture<Site>
     public void Delete_RemovesItemWithItsLinks()
     {
         var id = Add("ItemTable", "sock");
+        var wishes = site.Sql("select count(*) from WishListTable", 0);
         site.Sql("insert into CartTable (itemId) values (?1); insert into WishListTable (ItemId) values (?1)", id);
         Assert.Equal("/Admin/AdminView", Go("/Admin/Delete/" + id));
-        Gone(id, "ItemTable Id", "CartTable itemId", "WishListTable ItemId");
+        Gone(id, "ItemTable Id", "CartTable itemId");
+        Assert.Equal(wishes, site.Sql("select count(*) from WishListTable", 0));
     }
 
     [Fact]
@@ -164,9 +166,12 @@ public class SiteTests : IClassFixture<Site>
         var id = Add("UserProfile", "dan");
         Assert.Contains("dan dan@x", Go("/Admin/ViewAllUsers"));
         Assert.Contains("dan dan@x", Go("/Admin/SearchUser/" + id));
+        const string rows = "select count(*) from CartTable; select count(*) from WishListTable; select count(*) from ContactTable";
+        var before = site.Sql(rows, 0);
         site.Sql("insert into CartTable (userId) values (?1); insert into WishListTable (UserId) values (?1); insert into ContactTable (Uid) values (?1)", id);
         Assert.Equal("/Admin/AdminView", Go("/Admin/DeleteUser/" + id));
-        Gone(id, "UserProfile Id", "CartTable userId", "WishListTable UserId", "ContactTable Uid");
+        Gone(id, "UserProfile Id");
+        Assert.Equal(before, site.Sql(rows, 0));
     }
 
     [Fact]
