@@ -18,7 +18,7 @@ public class Site : IDisposable
         Process.Start("cp", $"-r {repo}/src {Root}").WaitForExit();
         File.Delete(Root + "/App_Data/ClothMarket.db");
         server = Process.Start("bash", $"{repo}/start.sh 18080 {Root} 19000");
-        for (int i = 0; i < 120 && new SiteTests(this).Go("/") == ""; i++) Thread.Sleep(1000);
+        for (int i = 0; i < 120 && !new SiteTests(this).Go("/").Contains("Logged"); i++) Thread.Sleep(1000);
     }
 
     public string Sql(string sql, object value)
