@@ -20,7 +20,7 @@ namespace Ninject
 
         public Binding<T> Bind<T>() { return new Binding<T>(this); }
 
-        // A bound type through its binding, a class through its public constructor with the most parameters.
+        // Through its binding, else a class through its constructor with the most parameters.
         public object Get(Type type)
         {
             Func<object> make;
@@ -69,7 +69,7 @@ namespace Ninject.Web.Common
         public void Dispose() { }
     }
 
-    // This kernel has no request scope and no property injection: these two have nothing to do.
+    // No request scope or property injection here: nothing to do.
     public class OnePerRequestHttpModule : IHttpModule
     {
         public void Init(HttpApplication application) { }

@@ -1,5 +1,5 @@
-// Stand-in for the WebActivatorEx package (not served here): runs the site's
-// WebActivatorEx start methods before the application starts, and its shutdown methods when it ends.
+// Stand-in for the WebActivatorEx package (not served here): runs the site's start methods
+// before the application starts, and its shutdown methods when it ends.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -14,7 +14,7 @@ namespace WebActivatorEx
         public Type Type; public string MethodName;
         public PreApplicationStartMethodAttribute(Type type, string methodName) { Type = type; MethodName = methodName; }
 
-        public void Call() { Type.GetMethod(MethodName, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Invoke(null, null); }
+        public void Call() { Type.GetMethod(MethodName).Invoke(null, null); }
     }
 
     public class ApplicationShutdownMethodAttribute : PreApplicationStartMethodAttribute

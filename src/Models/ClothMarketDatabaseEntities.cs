@@ -4,7 +4,7 @@ using System.Data.Entity.ModelConfiguration.Conventions;
 
 namespace ClothMarketApplication.Models
 {
-    public partial class ClothMarketDatabaseEntities : DbContext
+    public class ClothMarketDatabaseEntities : DbContext
     {
         public ClothMarketDatabaseEntities() : base("name=ClothMarketDatabaseEntities") { }
 
@@ -25,7 +25,7 @@ namespace ClothMarketApplication.Models
         }
     }
 
-    public partial class UserProfile
+    public class UserProfile
     {
         public int Id { get; set; }
         public string name { get; set; }
@@ -39,7 +39,7 @@ namespace ClothMarketApplication.Models
         public virtual ICollection<ContactTable> ContactTables { get; set; }
     }
 
-    public partial class ItemTable
+    public class ItemTable
     {
         public int Id { get; set; }
         public string name { get; set; }
@@ -52,7 +52,7 @@ namespace ClothMarketApplication.Models
         public virtual ICollection<WishListTable> WishListTables { get; set; }
     }
 
-    public partial class CartTable
+    public class CartTable
     {
         public int Id { get; set; }
         public int? itemId { get; set; }
@@ -62,7 +62,7 @@ namespace ClothMarketApplication.Models
         public virtual UserProfile UserProfile { get; set; }
     }
 
-    public partial class WishListTable
+    public class WishListTable
     {
         public int Id { get; set; }
         public int? ItemId { get; set; }
@@ -72,7 +72,7 @@ namespace ClothMarketApplication.Models
         public virtual UserProfile UserProfile { get; set; }
     }
 
-    public partial class ContactTable
+    public class ContactTable
     {
         public int Id { get; set; }
         public int? Uid { get; set; }
