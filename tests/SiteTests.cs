@@ -6,7 +6,7 @@ using System.Net.Http;
 using System.Threading;
 using Xunit;
 
-// Starts the built site as the README does (start.sh) on a copy of src/ with a fresh database.
+// The site, started by start.sh on a copy of src/ with a fresh database.
 public class Site : IDisposable
 {
     public readonly string Root = Path.GetTempPath() + Guid.NewGuid();
@@ -36,7 +36,7 @@ public class SiteTests : IClassFixture<Site>
 {
     readonly Site site;
     readonly HttpClient web = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { BaseAddress = new Uri("http://127.0.0.1:18080") };
-    public SiteTests(Site site) { this.site = site; }
+    public SiteTests(Site site) { this.site = site; Login("admin"); }
 
     // GETs, or POSTs "name=value" fields ("name=@f.png" sends file f.png); answers the redirect target, else the page.
     public string Go(string path, params string[] fields)
@@ -71,7 +71,7 @@ public class SiteTests : IClassFixture<Site>
     public void SiteStarts_WithRoutesErrorPageAndForms()
     {
         Assert.Contains("No HTTP resource", Go("/api/x"));
-        Assert.Contains("An error occurred", Go("/Admin/DeleteUserByOwn/0"));
+        Assert.Contains("An error occurred", Go("/Account/delmsg/0"));
         foreach (var f in ("Account/Login ValidateLogin,Account/Register SignUp,Home/Contact messageContact,Admin/AddItemsView Add,Admin/UpdateItemsView Update,"
             + "Admin/DeleteItemsView Delete,Admin/DeleteUserView DeleteUser,Admin/SearchItemView Searchitem,Admin/SearchUserView SearchUser,Admin/UpdateUserView UpdateUser").Split(',').Select(f => f.Split(' ')))
             Assert.Contains("/" + f[1] + "\"", Go("/" + f[0]));
@@ -80,10 +80,11 @@ public class SiteTests : IClassFixture<Site>
     [Fact]
     public void Login_AdminToAdminView_UserToHome_WrongPasswordToRegister()
     {
-        Assert.Equal("/Admin/AdminView", Login("admin"));
         Add("UserProfile", "ann");
         Assert.Equal("/", Login("ann"));
         Assert.Contains("Logged in: ann", Go("/"));
+        site.Sql("update UserProfile set type = 'Admin' where name = ?1", "ann");
+        Assert.Equal("/Admin/AdminView", Login("ann"));
         Assert.Contains("SignUp", Go("/Account/ValidateLogin", "username=ann"));
     }
 
@@ -97,7 +98,6 @@ public class SiteTests : IClassFixture<Site>
     [Fact]
     public void LogOff_ClearsTheUsername()
     {
-        Login("admin");
         Assert.Equal("/", Go("/Account/LogOff"));
         Assert.DoesNotContain("in: admin", Go("/"));
     }
@@ -109,6 +109,7 @@ public class SiteTests : IClassFixture<Site>
         Assert.Equal(id + "|reg|reg|reg@x|reg.png|", site.Sql("select * from UserProfile where Id = ?1", id));
         Assert.True(File.Exists(site.Root + "/Files/reg.png"));
         Assert.Equal("/Account/Register", Go("/Account/SignUp", "name=reg", "profilePic=@x.png"));
+        Assert.Equal("/Account/Login", Go("/Account/SignUp", "name=nopic"));
     }
 
     [Fact]
@@ -124,7 +125,9 @@ public class SiteTests : IClassFixture<Site>
     public void AdminView_ListsMessagesForAdminOnly_DelmsgDeletes()
     {
         var id = site.Sql("insert into ContactTable (message) values (?1); select max(Id) from ContactTable", "note");
+        Go("/Account/LogOff");
         Assert.Equal("/", Go("/Admin/AdminView"));
+        Go("/Account/delmsg/" + id);
         Login("admin");
         Assert.Contains("note", Go("/Admin/AdminView"));
         Assert.Equal("/Admin/AdminView", Go("/Account/delmsg/" + id));
@@ -188,8 +191,10 @@ public class SiteTests : IClassFixture<Site>
     {
         var id = Add("UserProfile", "eve");
         Login("eve");
-        Assert.Equal("/Account/Login", Go("/Admin/UpdateUser", "email=new@x"));
+        Assert.Equal("/Account/Login", Go("/Admin/UpdateUser", "email=new@x", "type=Admin"));
         Assert.Equal(id + "|eve|eve|new@x|eve.png|", site.Sql("select * from UserProfile where Id = ?1", id));
+        Assert.Equal("/", Go("/Admin/ViewAllUsers"));
+        Assert.Equal("/", Go("/Admin/DeleteUserByOwn/" + Add("UserProfile", "fay")));
         Assert.Equal("/Account/LogOff", Go("/Admin/DeleteUserByOwn/" + id));
         Gone(id, "UserProfile Id");
     }

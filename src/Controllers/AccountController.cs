@@ -49,7 +49,7 @@ namespace ClothMarketApplication.Controllers
                 Session["Uemail"] = usr.email;
                 Session["Utype"] = usr.type;
                 
-                if(usr.name.Equals("admin") &&  usr.password.Equals("admin"))
+                if(usr.type == "Admin")
                 {
                     return Redirect("/Admin/AdminView");
                 }
@@ -66,7 +66,7 @@ namespace ClothMarketApplication.Controllers
 
         public ActionResult LogOff()
         {
-            Session["username"] = null;
+            Session.Clear();
             return RedirectToAction("Index", "Home");
         }
 
@@ -89,11 +89,14 @@ namespace ClothMarketApplication.Controllers
             }
             if (flg)
             {
-                var f = Request.Files[0];
-                string file = Path.GetFileName(f.FileName);
-                f.SaveAs(Server.MapPath("~/Files/" + file));
-                string path = file.ToString();
-                u.profilePic = path;
+                if (u.profilePic != null)
+                {
+                    var f = Request.Files[0];
+                    string file = Path.GetFileName(f.FileName);
+                    f.SaveAs(Server.MapPath("~/Files/" + file));
+                    string path = file.ToString();
+                    u.profilePic = path;
+                }
                 i.AddUser(u);
                 return RedirectToAction("Login", "Account");
             }
@@ -117,7 +120,10 @@ namespace ClothMarketApplication.Controllers
         public ActionResult delmsg(int id)
         {
             ClothMarketDatabaseEntities db = new ClothMarketDatabaseEntities();
-            i.DeleteMessage(id);
+            if ((string)Session["Utype"] == "Admin")
+            {
+                i.DeleteMessage(id);
+            }
             return RedirectToAction("AdminView", "Admin");
         }
     }

@@ -14,6 +14,13 @@ namespace ClothMarketApplication.Controllers
     {
         ClothMarketDatabaseEntities db = new ClothMarketDatabaseEntities();
 
+        protected override void OnActionExecuting(ActionExecutingContext c)
+        {
+            if ((string)Session["Utype"] != "Admin" && !"UpdateUserView UpdateUser DeleteUserByOwn".Split().Contains(c.ActionDescriptor.ActionName))
+            {
+                c.Result = RedirectToAction("Index", "Home");
+            }
+        }
 
         public ActionResult AdminView()
         {
@@ -42,11 +49,14 @@ namespace ClothMarketApplication.Controllers
         public ActionResult Add(ItemTable obj)
         {
             Session["ItmPrice"] = obj.price;
-            var f = Request.Files[0];
-            string fileName = Path.GetFileName(f.FileName);
-            f.SaveAs(Server.MapPath("~/Files/" + fileName));
-            string path = fileName.ToString();
-            obj.picturePath = path;
+            if (obj.picturePath != null)
+            {
+                var f = Request.Files[0];
+                string fileName = Path.GetFileName(f.FileName);
+                f.SaveAs(Server.MapPath("~/Files/" + fileName));
+                string path = fileName.ToString();
+                obj.picturePath = path;
+            }
             db.ItemTables.Add(obj);
             db.SaveChanges();
             return RedirectToAction("AdminView");
@@ -79,6 +89,7 @@ namespace ClothMarketApplication.Controllers
                     if (itm.itemId == id && itm.itemId != null)
                     {
                         obj.CartTables.Remove(itm);
+                        db.CartTables.Remove(itm);
                     }
                 }
                 db.ItemTables.Remove(obj);
@@ -195,6 +206,10 @@ namespace ClothMarketApplication.Controllers
         //This delete user by theri own
         public ActionResult DeleteUserByOwn(int id)
         {
+            if (!id.Equals(Session["uid"]))
+            {
+                return RedirectToAction("Index", "Home");
+            }
             UserProfile obj = db.UserProfiles.Where(x => x.Id == id).First();
             CartTable ct = new CartTable();
             List<CartTable> cartitemlst = obj.CartTables.ToList();
@@ -280,7 +295,7 @@ namespace ClothMarketApplication.Controllers
         }
 
         //update method
-        public ActionResult UpdateUser(UserProfile u)
+        public ActionResult UpdateUser([Bind(Exclude = "type")] UserProfile u)
         {
             int id = (int)Session["uid"];
             UserProfile obj = db.UserProfiles.Where(x => x.Id == id).First();
