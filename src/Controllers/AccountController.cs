@@ -58,7 +58,7 @@ namespace ClothMarketApplication.Controllers
                     return RedirectToAction("Index", "Home");
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return View("Register");
             }
@@ -76,7 +76,6 @@ namespace ClothMarketApplication.Controllers
         }
         public ActionResult SignUp(UserProfile u)
         {
-            ClothMarketDatabaseEntities db = new ClothMarketDatabaseEntities();
             bool flg = true;
             List<UserProfile> allUser = i.List();
             foreach (var user in allUser)
@@ -94,8 +93,7 @@ namespace ClothMarketApplication.Controllers
                     var f = Request.Files[0];
                     string file = Path.GetFileName(f.FileName);
                     f.SaveAs(Server.MapPath("~/Files/" + file));
-                    string path = file.ToString();
-                    u.profilePic = path;
+                    u.profilePic = file;
                 }
                 i.AddUser(u);
                 return RedirectToAction("Login", "Account");
@@ -107,8 +105,6 @@ namespace ClothMarketApplication.Controllers
 
         public ActionResult messageContact(ContactTable obj)
         {
-            
-            ClothMarketDatabaseEntities db = new ClothMarketDatabaseEntities();
             if(Session["uid"] != null)
             {
                 obj.Uid = (int)Session["uid"];
@@ -119,7 +115,6 @@ namespace ClothMarketApplication.Controllers
         }
         public ActionResult delmsg(int id)
         {
-            ClothMarketDatabaseEntities db = new ClothMarketDatabaseEntities();
             if ((string)Session["Utype"] == "Admin")
             {
                 i.DeleteMessage(id);

@@ -25,9 +25,7 @@ namespace ClothMarketApplication.Controllers
         public ActionResult AdminView()
         {
 
-            string t = (string)Session["Utype"];
-            string t2 = (string)"Admin";
-            if (t2 == t)
+            if ((string)Session["Utype"] == "Admin")
             {
                 return View(db.ContactTables.ToList());
             }
@@ -54,8 +52,7 @@ namespace ClothMarketApplication.Controllers
                 var f = Request.Files[0];
                 string fileName = Path.GetFileName(f.FileName);
                 f.SaveAs(Server.MapPath("~/Files/" + fileName));
-                string path = fileName.ToString();
-                obj.picturePath = path;
+                obj.picturePath = fileName;
             }
             db.ItemTables.Add(obj);
             db.SaveChanges();
@@ -72,9 +69,7 @@ namespace ClothMarketApplication.Controllers
             try
             {
                 ItemTable obj = db.ItemTables.Where(x => x.Id == id).First();
-                CartTable ct = new CartTable();
                 List<CartTable> cartitemlst = obj.CartTables.ToList();
-                WishListTable wlt = new WishListTable();
                 List<WishListTable> wishlist = obj.WishListTables.ToList();
                 foreach (var itm in wishlist)
                 {
@@ -96,7 +91,7 @@ namespace ClothMarketApplication.Controllers
                 db.SaveChanges();
                 return RedirectToAction("AdminView");
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return RedirectToAction("IdNotFound");
             }
@@ -125,9 +120,7 @@ namespace ClothMarketApplication.Controllers
                     var f = Request.Files[0];
                     string file = Path.GetFileName(f.FileName);
                     f.SaveAs(Server.MapPath("~/Files/" + file));
-                    string path = file.ToString();
-                    u.picturePath = path;
-                    obj.picturePath = u.picturePath;
+                    obj.picturePath = file;
                 }
                 if (u.type != null)
                 {
@@ -141,7 +134,7 @@ namespace ClothMarketApplication.Controllers
                 db.SaveChanges();
                 return RedirectToAction("AdminView");
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return RedirectToAction("IdNotFound");
             }
@@ -163,11 +156,8 @@ namespace ClothMarketApplication.Controllers
             try
             {
                 UserProfile obj = db.UserProfiles.Where(x => x.Id == id).First();
-                CartTable ct = new CartTable();
                 List<CartTable> cartitemlst = obj.CartTables.ToList();
-                WishListTable wlt = new WishListTable();
                 List<WishListTable> wishlist = obj.WishListTables.ToList();
-                ContactTable ctt = new ContactTable();
                 List<ContactTable> messages = obj.ContactTables.ToList();
                 foreach (var itm in wishlist)
                 {
@@ -197,7 +187,7 @@ namespace ClothMarketApplication.Controllers
                 db.SaveChanges();
                 return RedirectToAction("AdminView");
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return RedirectToAction("IdNotFound");
             }
@@ -211,11 +201,8 @@ namespace ClothMarketApplication.Controllers
                 return RedirectToAction("Index", "Home");
             }
             UserProfile obj = db.UserProfiles.Where(x => x.Id == id).First();
-            CartTable ct = new CartTable();
             List<CartTable> cartitemlst = obj.CartTables.ToList();
-            WishListTable wlt = new WishListTable();
             List<WishListTable> wishlist = obj.WishListTables.ToList();
-            ContactTable ctt = new ContactTable();
             List<ContactTable> messages = obj.ContactTables.ToList();
             foreach (var itm in wishlist)
             {
@@ -265,7 +252,7 @@ namespace ClothMarketApplication.Controllers
                 ViewBag.Srchitem = obj;
                 return View();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return RedirectToAction("IdNotFound");
             }
@@ -283,7 +270,7 @@ namespace ClothMarketApplication.Controllers
                 ViewBag.SrchUser = obj;
                 return View();
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 return RedirectToAction("IdNotFound");
             }
@@ -312,9 +299,7 @@ namespace ClothMarketApplication.Controllers
                 var f = Request.Files[0];
                 string file = Path.GetFileName(f.FileName);
                 f.SaveAs(Server.MapPath("~/Files/" + file));
-                string path = file.ToString();
-                u.profilePic = path;
-                obj.profilePic = u.profilePic;
+                obj.profilePic = file;
             }
             if (u.type != null)
             {
