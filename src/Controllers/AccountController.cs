@@ -11,10 +11,10 @@ namespace ClothMarketApplication.Controllers
 {
     public class AccountController : Controller
     {
-        IAccountRepository i;
-        public AccountController(IAccountRepository iur)
+        IAccountRepository repository;
+        public AccountController(IAccountRepository repository)
         {
-            this.i = iur;
+            this.repository = repository;
         }
 
         public ActionResult Login(string returnUrl)
@@ -39,7 +39,7 @@ namespace ClothMarketApplication.Controllers
 
         public ActionResult ValidateLogin(string username, string password)
         {
-            UserProfile usr = i.getUser(username, password);
+            UserProfile usr = repository.getUser(username, password);
             
             try
             {
@@ -77,7 +77,7 @@ namespace ClothMarketApplication.Controllers
         public ActionResult SignUp(UserProfile u)
         {
             bool flg = true;
-            List<UserProfile> allUser = i.List();
+            List<UserProfile> allUser = repository.List();
             foreach (var user in allUser)
             {
                 if (user.name == u.name)
@@ -95,7 +95,7 @@ namespace ClothMarketApplication.Controllers
                     f.SaveAs(Server.MapPath("~/Files/" + file));
                     u.profilePic = file;
                 }
-                i.AddUser(u);
+                repository.AddUser(u);
                 return RedirectToAction("Login", "Account");
             }
 
@@ -110,14 +110,14 @@ namespace ClothMarketApplication.Controllers
                 obj.Uid = (int)Session["uid"];
                 obj.email = (string)Session["Uemail"];
             }
-            i.AddContact(obj);
+            repository.AddContact(obj);
             return RedirectToAction("Contact", "Home");
         }
         public ActionResult delmsg(int id)
         {
             if ((string)Session["Utype"] == "Admin")
             {
-                i.DeleteMessage(id);
+                repository.DeleteMessage(id);
             }
             return RedirectToAction("AdminView", "Admin");
         }
