@@ -193,7 +193,7 @@ namespace ClothMarketApplication.Controllers
             }
 
         }
-        //This delete user by theri own
+        //This delete user by their own
         public ActionResult DeleteUserByOwn(int id)
         {
             if (!id.Equals(Session["uid"]))
